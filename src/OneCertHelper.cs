@@ -952,7 +952,7 @@ namespace ZaldaTo
                         {
                             //只有一个证书，取有效期内的展示
                             //签名证书
-                            string notaftext = ggzyApi.GGZY_GetCertInfo(signCert, (int)SOF_CERT_FIELD.SOF_NOTBEFORESYSTEMTIME);
+                            string notaftext = ggzyApi.GGZY_GetCertInfo(signCert, (int)SOF_CERT_FIELD.SOF_NOTAFTERSYSTEMTIME);
                             if (System.DateTime.Parse(notaftext) > System.DateTime.Now)
                             {
                                 certInfoModel = GetCertInfoModelNew(signCert, sDeviceSN);
@@ -972,7 +972,7 @@ namespace ZaldaTo
                                 if (ggzyApi.GGZY_GetCertInfo(signCert, (int)SOF_CERT_FIELD.SOF_CERTSN) == x509Cert2.SerialNumber)
                                 {
                                     //签名证书
-                                    string notaftext = ggzyApi.GGZY_GetCertInfo(signCert, (int)SOF_CERT_FIELD.SOF_NOTBEFORESYSTEMTIME);
+                                    string notaftext = ggzyApi.GGZY_GetCertInfo(signCert, (int)SOF_CERT_FIELD.SOF_NOTAFTERSYSTEMTIME);
                                     if (System.DateTime.Parse(notaftext) > System.DateTime.Now)
                                     {
                                         certInfoModel = GetCertInfoModelNew(signCert, sDeviceSN);
@@ -985,7 +985,7 @@ namespace ZaldaTo
                                 else if (ggzyApi.GGZY_GetCertInfo(encCert, (int)SOF_CERT_FIELD.SOF_CERTSN) == x509Cert2.SerialNumber)
                                 {
                                     //加密证书
-                                    string notaftext = ggzyApi.GGZY_GetCertInfo(encCert, (int)SOF_CERT_FIELD.SOF_NOTBEFORESYSTEMTIME);
+                                    string notaftext = ggzyApi.GGZY_GetCertInfo(encCert, (int)SOF_CERT_FIELD.SOF_NOTAFTERSYSTEMTIME);
                                     if (System.DateTime.Parse(notaftext) > System.DateTime.Now)
                                     {
                                         certInfoModel = GetCertInfoModelNew(encCert, sDeviceSN);
