@@ -858,7 +858,7 @@ namespace ZaldaTo
                     string extensionontent = extension.Oid.Value;
                     if (extensionontent == oid)
                     {
-                       result= System.Text.Encoding.GetEncoding("GBK").GetString(extension.RawData).Replace("\f\u0004", "");
+                       result= System.Text.Encoding.GetEncoding("GBK").GetString(extension.RawData).Replace("\f" + (char)(extension.RawData.Length - 2), "");
                        break;
                     }
                 }

@@ -115,6 +115,7 @@ namespace ZaldaTo.Tests
         {
             Assert.Equal("未获取到证书！", (string)Call("SOF_GetCertInfoNew", new { keyUsage = "32" }, "bjca")["ErrorMsg"]);
             Assert.Equal(1, (int)Call("SOF_GetCertInfoNew", new { keyUsage = "32" }, "bjca1050")["Status"]);
+            Assert.Equal(1, (int)Call("SOF_GetCertInfoNew", new { keyUsage = "32" }, "bjca1001255")["Status"]);
             Assert.Equal("当前证书已经过期，请延期后再使用！", (string)Call("SOF_GetCertInfoNew", new { keyUsage = "32" }, "expired")["ErrorMsg"]);
             Assert.Equal("未获取到证书！", (string)Call("SOF_GetCertInfoNew", new { keyUsage = "32" }, "empty")["ErrorMsg"]);
         }
