@@ -781,7 +781,7 @@ namespace ZaldaTo
             CertInfoModel certInfoModel = new CertInfoModel();
             GGZYCrypt.CryptApi ggzyApi = new GGZYCrypt.CryptApi();
             byte[] bytes = Convert.FromBase64String(sCert);
-            System.Security.Cryptography.X509Certificates.X509Certificate2 x509Cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(bytes);
+            X509Certificate2 x509Cert = new X509Certificate2(bytes);
             if (x509Cert.GetKeyAlgorithm() == "1.2.840.113549.1.1.1")
             {
                 certInfoModel.SignatureAlgorithm = "sha1WithRSAEncryption";
@@ -858,7 +858,7 @@ namespace ZaldaTo
                     string extensionontent = extension.Oid.Value;
                     if (extensionontent == oid)
                     {
-                       result= System.Text.Encoding.GetEncoding("GBK").GetString(extension.RawData).Replace("\f" + (char)(extension.RawData.Length - 2), "");
+                       result= Encoding.GetEncoding("GBK").GetString(extension.RawData).Replace("\f" + (char)(extension.RawData.Length - 2), "");
                        break;
                     }
                 }
@@ -917,10 +917,10 @@ namespace ZaldaTo
                 GGZYCrypt.CryptApi ggzyApi = new GGZYCrypt.CryptApi();
                 if (string.IsNullOrEmpty(model.cert))
                 {
-                    System.Security.Cryptography.X509Certificates.X509Certificate2Collection certs = new System.Security.Cryptography.X509Certificates.X509Certificate2Collection();
+                    X509Certificate2Collection certs = new X509Certificate2Collection();
                     string signCert = "";
                     string encCert = "";
-                    System.Security.Cryptography.X509Certificates.X509Certificate2 tempCert2 = null;
+                    X509Certificate2 tempCert2 = null;
                     if (!string.IsNullOrEmpty(model.keyUsage))
                     {
                         signCert = ggzyApi.GGZY_GetCert(typeVar);
@@ -953,7 +953,7 @@ namespace ZaldaTo
                             //只有一个证书，取有效期内的展示
                             //签名证书
                             string notaftext = ggzyApi.GGZY_GetCertInfo(signCert, (int)SOF_CERT_FIELD.SOF_NOTAFTERSYSTEMTIME);
-                            if (System.DateTime.Parse(notaftext) > System.DateTime.Now)
+                            if (DateTime.Parse(notaftext) > DateTime.Now)
                             {
                                 certInfoModel = GetCertInfoModelNew(signCert, sDeviceSN);
                             }
@@ -964,16 +964,16 @@ namespace ZaldaTo
                         }
                         else
                         {
-                            System.Security.Cryptography.X509Certificates.X509Certificate2Collection whichCertCol = System.Security.Cryptography.X509Certificates.X509Certificate2UI.SelectFromCollection(certs, "选择证书", "", System.Security.Cryptography.X509Certificates.X509SelectionFlag.SingleSelection, GetForegroundWindow());
+                            X509Certificate2Collection whichCertCol = X509Certificate2UI.SelectFromCollection(certs, "选择证书", "", X509SelectionFlag.SingleSelection, GetForegroundWindow());
                             if (whichCertCol.Count > 0)
                             {
-                                System.Security.Cryptography.X509Certificates.X509Certificate2 x509Cert2 = whichCertCol[0];
+                                X509Certificate2 x509Cert2 = whichCertCol[0];
                                 //优先展示签名证书
                                 if (ggzyApi.GGZY_GetCertInfo(signCert, (int)SOF_CERT_FIELD.SOF_CERTSN) == x509Cert2.SerialNumber)
                                 {
                                     //签名证书
                                     string notaftext = ggzyApi.GGZY_GetCertInfo(signCert, (int)SOF_CERT_FIELD.SOF_NOTAFTERSYSTEMTIME);
-                                    if (System.DateTime.Parse(notaftext) > System.DateTime.Now)
+                                    if (DateTime.Parse(notaftext) > DateTime.Now)
                                     {
                                         certInfoModel = GetCertInfoModelNew(signCert, sDeviceSN);
                                     }
@@ -986,7 +986,7 @@ namespace ZaldaTo
                                 {
                                     //加密证书
                                     string notaftext = ggzyApi.GGZY_GetCertInfo(encCert, (int)SOF_CERT_FIELD.SOF_NOTAFTERSYSTEMTIME);
-                                    if (System.DateTime.Parse(notaftext) > System.DateTime.Now)
+                                    if (DateTime.Parse(notaftext) > DateTime.Now)
                                     {
                                         certInfoModel = GetCertInfoModelNew(encCert, sDeviceSN);
                                     }
@@ -1058,15 +1058,15 @@ namespace ZaldaTo
                         certreqX.Load();
                         counts = certreqX.Size;
                     }
-                    System.Security.Cryptography.X509Certificates.X509Certificate2Collection certs =new System.Security.Cryptography.X509Certificates.X509Certificate2Collection();
+                    X509Certificate2Collection certs =new X509Certificate2Collection();
                     for (int i = 0; i < counts; i++)
                     {
                         certreqLib.CertificateX certTempX = certreqX.GetAt(i);
                         string subject = certTempX.Subject;
                         if (certTempX.Subject.ToLower().IndexOf("jshr") > 0 || certTempX.Subject.ToLower().IndexOf("hrca") > 0)
                         {
-                            byte[] bytes = System.Convert.FromBase64String(certTempX.Content);
-                            System.Security.Cryptography.X509Certificates.X509Certificate2 x509Cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(bytes);
+                            byte[] bytes = Convert.FromBase64String(certTempX.Content);
+                            X509Certificate2 x509Cert = new X509Certificate2(bytes);
                             certs.Add(x509Cert);
                         }
                     }
@@ -1081,7 +1081,7 @@ namespace ZaldaTo
                                 certreqLib.CertificateX certTempX = certreqX.GetAt(i);
                                 if (certTempX.SerialNumber == certs[0].SerialNumber)
                                 {
-                                    if (System.DateTime.Parse(certTempX.NotAfterSystemTime) > System.DateTime.Now)
+                                    if (DateTime.Parse(certTempX.NotAfterSystemTime) > DateTime.Now)
                                     {
                                         cert = certTempX;
                                     }
@@ -1095,17 +1095,17 @@ namespace ZaldaTo
                         }
                         else
                         {
-                            System.Security.Cryptography.X509Certificates.X509Certificate2Collection whichCertCol = System.Security.Cryptography.X509Certificates.X509Certificate2UI.SelectFromCollection(certs, "选择证书", "", System.Security.Cryptography.X509Certificates.X509SelectionFlag.SingleSelection, GetForegroundWindow());
+                            X509Certificate2Collection whichCertCol = X509Certificate2UI.SelectFromCollection(certs, "选择证书", "", X509SelectionFlag.SingleSelection, GetForegroundWindow());
                             if (whichCertCol.Count > 0)
                             {
-                                System.Security.Cryptography.X509Certificates.X509Certificate2 x509Cert2 = whichCertCol[0];
+                                X509Certificate2 x509Cert2 = whichCertCol[0];
 
                                 for (int i = 0; i < counts; i++)
                                 {
                                     certreqLib.CertificateX certTempX = certreqX.GetAt(i);
                                     if (certTempX.SerialNumber == x509Cert2.SerialNumber)
                                     {
-                                        if (System.DateTime.Parse(certTempX.NotAfterSystemTime) > System.DateTime.Now)
+                                        if (DateTime.Parse(certTempX.NotAfterSystemTime) > DateTime.Now)
                                         {
                                             cert = certTempX;
                                         }
