@@ -22,7 +22,6 @@ namespace ZaldaTo
             string signdata = "";
             try
             {
-                SOF_GetCertInfoParam certModel = new SOF_GetCertInfoParam();
                 GGZYCrypt.CryptApi ggzyApi = new GGZYCrypt.CryptApi();
                 signdata = ggzyApi.GGZY_SignData(model.data);//数字签名
             }
@@ -43,7 +42,6 @@ namespace ZaldaTo
             string signdata = "";
             try
             {
-                certreqLib.ICertificateCollectionX certreqX = new certreqLib.CertificateCollectionX();
                 SOF_GetCertInfoParam certModel = new SOF_GetCertInfoParam();
                 if (!string.IsNullOrEmpty(model.cert))
                 {
@@ -60,8 +58,7 @@ namespace ZaldaTo
                 {
                     CertInfoModel certInfoModel = GetCertInfoModel(certX);
                     certX.DefaultP1Digest = "sha1";
-                    string certInfo = certX.PKCS1String(model.data);//数字签名
-                    signdata = certInfo;
+                    signdata = certX.PKCS1String(model.data);//数字签名
                 }
             }
             catch (Exception ex)
@@ -122,7 +119,6 @@ namespace ZaldaTo
             {
                 if (!string.IsNullOrEmpty(model.srcFile) && !string.IsNullOrEmpty(model.dstFile))
                 {
-                    certreqLib.ICertificateCollectionX certreqX = new certreqLib.CertificateCollectionX();
                     SOF_GetCertInfoParam certModel = new SOF_GetCertInfoParam();
                     if (!string.IsNullOrEmpty(model.encCertData))
                     {
@@ -188,7 +184,6 @@ namespace ZaldaTo
             {
                 if (!string.IsNullOrEmpty(model.data))
                 {
-                    certreqLib.ICertificateCollectionX certreqX = new certreqLib.CertificateCollectionX();
                     SOF_GetCertInfoParam certModel = new SOF_GetCertInfoParam();
                     if (!string.IsNullOrEmpty(model.encCertData))
                     {
@@ -279,7 +274,6 @@ namespace ZaldaTo
             {
                 if (!string.IsNullOrEmpty(model.srcFile) && !string.IsNullOrEmpty(model.dstFile))
                 {
-                    certreqLib.ICertificateCollectionX certreqX = new certreqLib.CertificateCollectionX();
                     SOF_GetCertInfoParam certModel = new SOF_GetCertInfoParam();
                     if (!string.IsNullOrEmpty(model.encCertData))
                     {
@@ -337,7 +331,6 @@ namespace ZaldaTo
             {
                 if (!string.IsNullOrEmpty(model.data))
                 {
-                    certreqLib.ICertificateCollectionX certreqX = new certreqLib.CertificateCollectionX();
                     SOF_GetCertInfoParam certModel = new SOF_GetCertInfoParam();
                     if (!string.IsNullOrEmpty(model.encCertData))
                     {
@@ -484,7 +477,6 @@ namespace ZaldaTo
             int verifyResult = -1;
             try
             {
-                certreqLib.ICertificateCollectionX certreqX = new certreqLib.CertificateCollectionX();
                 SOF_GetCertInfoParam certModel = new SOF_GetCertInfoParam();
                 if (!string.IsNullOrEmpty(model.certData))
                 {
@@ -559,7 +551,6 @@ namespace ZaldaTo
             ReturnModel xmlResult = new ReturnModel();
             try
             {
-                certreqLib.ICertificateCollectionX certreqX = new certreqLib.CertificateCollectionX();
                 SOF_GetCertInfoParam certModel = new SOF_GetCertInfoParam();
                 if (!string.IsNullOrEmpty(model.cert))
                 {
@@ -611,8 +602,7 @@ namespace ZaldaTo
             try
             {
                 string message = "";
-                CertInfoModel certInfoModel = new CertInfoModel();
-                certInfoModel = GetCertXNew(model, ref message);
+                CertInfoModel certInfoModel = GetCertXNew(model, ref message);
                 if (certInfoModel != null)
                 {
                     xmlResult.Status = 1;
@@ -1062,7 +1052,6 @@ namespace ZaldaTo
                     for (int i = 0; i < counts; i++)
                     {
                         certreqLib.CertificateX certTempX = certreqX.GetAt(i);
-                        string subject = certTempX.Subject;
                         if (certTempX.Subject.ToLower().IndexOf("jshr") > 0 || certTempX.Subject.ToLower().IndexOf("hrca") > 0)
                         {
                             byte[] bytes = Convert.FromBase64String(certTempX.Content);
