@@ -89,7 +89,7 @@ namespace ZaldaTo
                     }
                     else
                     {
-                        certModel.cert = ggzyApi.GGZY_GetCert(1);
+                        certModel.cert = ggzyApi.GGZY_GetCert((int)SOF_CERT_TYPE.SOF_ENCCERT);
                     }
 
                     bool resultB = ggzyApi.GGZY_EncryptFile(certModel.cert, model.srcFile, model.dstFile);
@@ -233,7 +233,7 @@ namespace ZaldaTo
                     }
                     else
                     {
-                        certModel.cert = ggzyApi.GGZY_GetCert(1);
+                        certModel.cert = ggzyApi.GGZY_GetCert((int)SOF_CERT_TYPE.SOF_ENCCERT);
                     }
 
                     bool result = ggzyApi.GGZY_EncryptFile(certModel.cert, model.srcFile, model.dstFile);
@@ -523,7 +523,7 @@ namespace ZaldaTo
                 }
                 else
                 {
-                    string sCert = ggzyApi.GGZY_GetCert(0);
+                    string sCert = ggzyApi.GGZY_GetCert((int)SOF_CERT_TYPE.SOF_SIGNCERT);
                     string sDeviceSN = ggzyApi.GGZY_GetKeySN();
                     CertInfoModel signCertModel = GetCertInfoModelNew(sCert, sDeviceSN);
                     signCertModel.SignData = singdata;
@@ -922,13 +922,13 @@ namespace ZaldaTo
                     }
                     else
                     {
-                        signCert = ggzyApi.GGZY_GetCert(0);
+                        signCert = ggzyApi.GGZY_GetCert((int)SOF_CERT_TYPE.SOF_SIGNCERT);
                         tempCert2 = GetX509Certificate2(signCert, "1.2.156.112562.2.1.1.30");
                         if (tempCert2 != null)
                         {
                             certs.Add(tempCert2);
                         }
-                        encCert = ggzyApi.GGZY_GetCert(1);
+                        encCert = ggzyApi.GGZY_GetCert((int)SOF_CERT_TYPE.SOF_ENCCERT);
                         tempCert2 = GetX509Certificate2(encCert, "1.2.156.112562.2.1.1.30");
                         if (tempCert2 != null)
                         {
