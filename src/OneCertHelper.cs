@@ -516,8 +516,8 @@ namespace ZaldaTo
                 GGZYCrypt.CryptApi ggzyApi = new GGZYCrypt.CryptApi();
 
                 //数字签名（通过ggzyApi.GGZY_GetCert(0)获取的证书）
-                string singdata = ggzyApi.GGZY_SignData(model.data);
-                if (string.IsNullOrEmpty(singdata))
+                string signData = ggzyApi.GGZY_SignData(model.data);
+                if (string.IsNullOrEmpty(signData))
                 {
                     xmlResult.ErrorMsg = "签名失败";
                 }
@@ -526,7 +526,7 @@ namespace ZaldaTo
                     string sCert = ggzyApi.GGZY_GetCert((int)SOF_CERT_TYPE.SOF_SIGNCERT);
                     string sDeviceSN = ggzyApi.GGZY_GetKeySN();
                     CertInfoModel signCertModel = GetCertInfoModelNew(sCert, sDeviceSN);
-                    signCertModel.SignData = singdata;
+                    signCertModel.SignData = signData;
                     xmlResult.Status = 1;
                     xmlResult.ErrorCode = (int)SOF_ERROR.SOF_OK;
                     xmlResult.Result = signCertModel;
@@ -845,8 +845,8 @@ namespace ZaldaTo
                 while (enumerator.MoveNext())
                 {
                     X509Extension extension = enumerator.Current;
-                    string extensionontent = extension.Oid.Value;
-                    if (extensionontent == oid)
+                    string extensionOid = extension.Oid.Value;
+                    if (extensionOid == oid)
                     {
                        result= Encoding.GetEncoding("GBK").GetString(extension.RawData).Replace("\f" + (char)(extension.RawData.Length - 2), "");
                        break;
@@ -897,11 +897,11 @@ namespace ZaldaTo
                 //keyUsage = '16': 签名和加密证书
                 //keyUsage = '32': 签名证书
                 //keyUsage = '64': 加解密证书
-                int typeVar = (int)SOF_CERT_TYPE.SOF_SIGNANDENCCERT;//任意;
+                int certType = (int)SOF_CERT_TYPE.SOF_SIGNANDENCCERT;//任意;
 
                 if (!string.IsNullOrEmpty(model.keyUsage))
                 {
-                    typeVar = model.keyUsage == "32" ? (int)SOF_CERT_TYPE.SOF_SIGNCERT : (int)SOF_CERT_TYPE.SOF_ENCCERT;
+                    certType = model.keyUsage == "32" ? (int)SOF_CERT_TYPE.SOF_SIGNCERT : (int)SOF_CERT_TYPE.SOF_ENCCERT;
                 }
 
                 GGZYCrypt.CryptApi ggzyApi = new GGZYCrypt.CryptApi();
@@ -913,7 +913,7 @@ namespace ZaldaTo
                     X509Certificate2 tempCert2 = null;
                     if (!string.IsNullOrEmpty(model.keyUsage))
                     {
-                        signCert = ggzyApi.GGZY_GetCert(typeVar);
+                        signCert = ggzyApi.GGZY_GetCert(certType);
                         tempCert2 = GetX509Certificate2(signCert, "1.2.156.112562.2.1.1.30");
                         if (tempCert2!= null)
                         {
